@@ -172,6 +172,12 @@ public class NoStoreKit : MonoBehaviour {
             HandleTransactionStart();
         }
 
+        if (Application.isEditor) {
+
+            mIsProcessing = true;
+            StartCoroutine(DebugTransaction(inProductIdentifier));
+            return;
+        }
 
         if (Application.internetReachability == NetworkReachability.NotReachable) {
 
@@ -204,6 +210,7 @@ public class NoStoreKit : MonoBehaviour {
 
                     HandleTransactionFail("Try Again");
                 }
+                return;
             }
             else {
 
@@ -254,7 +261,8 @@ public class NoStoreKit : MonoBehaviour {
 
     public void RestorePurchases() {
 
-
+        GoogleIAB.queryInventory(GetProductIds());
+        mIsProductListProcessing = true;
     }
 
 
