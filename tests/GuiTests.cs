@@ -87,7 +87,7 @@ public class GuiTests : EngineTest {
     [Theory]
     [InlineData(false, "1234567")]
     [InlineData(true, "1,234,567")]
-    public void SetTextCommitsTheTextCommaGroupedWhenAsked(bool inIsCommaSeperated, string inExpected) {
+    public void SetTextSetsTheTextCommaGroupedWhenAsked(bool inIsCommaSeperated, string inExpected) {
 
         NoDynamicTextMesh tText = Make<NoDynamicTextMesh>("Coins");
         tText.mIsCommaSeperated = inIsCommaSeperated;
