@@ -91,7 +91,7 @@ public static class Program {
         tMap.SetTile(1, 1, 1, 2);
         MeshCollider tCollider = Child("Collider", tMap.Layers[0].gameObject.transform).AddComponent<MeshCollider>();
         tCollider.sharedMesh = new Mesh { vertices = new Vector3[4], triangles = new[] { 0, 1, 2, 0, 2, 3 }, normals = new Vector3[4] };
-        tMap.TilePrefabsList.Add(new tk2dTileMap.TilemapPrefabInstance { x = 1, y = 1, layer = 1, instance = Child("Tree 1", tMap.transform) });
+        tMap.TilePrefabsList.Add(new tk2dTileMap.TilemapPrefabInstance { instance = Child("Tree 1", tMap.transform) });
         tMap.gameObject.SetActive(true);
 
         NoTileMap tLevel = Make<NoTileMap>("Level");

@@ -119,8 +119,6 @@ public class NoTileMap : MonoBehaviour {
 
                 tPrefabGameObject.name = tPrefabGameObject.name.Remove(tSpaceIndex, tPrefabGameObject.name.Length - tSpaceIndex);
             }
-
-            tk2dRuntime.TileMap.TileInfo tTheTileInfo = tTheTileMap.GetTileInfoForTileId(tTheTileMap.GetTile(prefabInstance.x, prefabInstance.y, prefabInstance.layer));
 		}
 
 		//go through all the layers
@@ -156,8 +154,6 @@ public class NoTileMap : MonoBehaviour {
 				if(tTileCount > 0) {
 						
 					tLayerGameObject = new GameObject(tTheTileMap.Layers[i].gameObject.name);
-
-					Vector3 tPosition = tTheTileMap.transform.position;
 
 					tLayerGameObject.transform.position = tTheTileMap.Layers[i].gameObject.transform.position;
 					tLayerGameObject.transform.parent = tTransform;

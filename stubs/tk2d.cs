@@ -36,16 +36,12 @@ public class tk2dTileMapData {
 
     public Vector3 tileSize = Vector3.one;
     public tk2dRuntime.TileMap.LayerInfo[] Layers;
-    public tk2dRuntime.TileMap.TileInfo[] tileInfo = new tk2dRuntime.TileMap.TileInfo[0];
 }
 
 public class tk2dTileMap : MonoBehaviour {
 
     public class TilemapPrefabInstance {
 
-        public int x;
-        public int y;
-        public int layer;
         public GameObject instance;
     }
 
@@ -72,11 +68,6 @@ public class tk2dTileMap : MonoBehaviour {
     public Vector3 GetTilePosition(int inX, int inY) {
 
         return new Vector3(inX * data.tileSize.x, inY * data.tileSize.y, 0);
-    }
-
-    public tk2dRuntime.TileMap.TileInfo GetTileInfoForTileId(int inTileId) {
-
-        return inTileId >= 0 && inTileId < data.tileInfo.Length ? data.tileInfo[inTileId] : null;
     }
 }
 
@@ -105,10 +96,6 @@ public class tk2dStaticSpriteBatcher : MonoBehaviour {
 }
 
 namespace tk2dRuntime.TileMap {
-
-    public class TileInfo {
-
-    }
 
     public class Layer {
 

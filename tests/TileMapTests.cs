@@ -41,7 +41,7 @@ public class TileMapTests : EngineTest {
         Child("Renderer", tMap.Layers[0].gameObject.transform, new Vector3(0, 0, 0));
 
         Child("Tree 1 (2)", tMap.transform, new Vector3(4, 5, 6));
-        tMap.TilePrefabsList.Add(new tk2dTileMap.TilemapPrefabInstance { x = 1, y = 1, layer = 0, instance = tMap.transform.GetChild(3).gameObject });
+        tMap.TilePrefabsList.Add(new tk2dTileMap.TilemapPrefabInstance { instance = tMap.transform.GetChild(3).gameObject });
         tMap.gameObject.SetActive(true);
 
         NoTileMap tBaked = Make<NoTileMap>("Baked");
